@@ -125,6 +125,41 @@ namespace Daltevo
 
         }
         /// <summary>
+        /// LAPACK's zheevr on a copy of Matrix, so Matrix stays as it is: -1 computes all pairs,
+        /// k from 1 to n the k smallest. Returns LAPACK's info, 0 on success.
+        /// </summary>
+        unsafe private int ComputeEigenVectors(int _numberofvectors)
+        {
+            byte range = (byte)(_numberofvectors == -1 ? 'A' : 'I');
+            double[,] a = (double[,])Matrix?.Clone();
+            int m = 0;
+            int info;
+
+            InitWorkArrays();
+
+            fixed (double* pa = a, pw = EigenValues, pz = EigenVectors)
+            {
+                // Size query first, then the solve with work arrays of the sizes it gave.
+                info = Module1.LAPACKE_zheevr_work(Module1.LAPACK_ROW_MAJOR, (byte)'V', range, (byte)'U', m_n,
+                    (_MKL_Complex16*)pa, m_n, 0, 0, 1, _numberofvectors, Precision, &m, pw, (_MKL_Complex16*)pz, m_n,
+                    isuppz, m_work, -1, m_rwork, -1, m_iwork, -1);
+
+                if (info == 0)
+                {
+                    UpdateWorkArrays((int)m_work[0].real, (int)m_rwork[0], m_iwork[0]);
+
+                    info = Module1.LAPACKE_zheevr_work(Module1.LAPACK_ROW_MAJOR, (byte)'V', range, (byte)'U', m_n,
+                        (_MKL_Complex16*)pa, m_n, 0, 0, 1, _numberofvectors, Precision, &m, pw, (_MKL_Complex16*)pz,
+                        m_n, isuppz, m_work, m_lwork, m_rwork, m_lrwork, m_iwork, m_liwork);
+                }
+            }
+
+            m_enum = m;
+
+            return info;
+        }
+
+        /// <summary>
         /// Three starting buffers of 5 elements: complex work, real work and integer work.
         /// </summary>
         unsafe void InitWorkArrays()

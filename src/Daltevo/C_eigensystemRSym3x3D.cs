@@ -90,6 +90,36 @@ namespace Daltevo
         }
 
         /// <summary>
+        /// LAPACK's dsyevr on a copy of Matrix, all three pairs. Returns LAPACK's info, 0 on
+        /// success.
+        /// </summary>
+        unsafe private int ComputeEigenVectors()
+        {
+            double[] a = (double[])Matrix.Clone();
+            int m = 0;
+            int info;
+
+            InitWorkArrays();
+
+            fixed (double* pa = a, pw = EigenValues, pz = EigenVectors)
+            {
+                // Size query first, then the solve with work arrays of the sizes it gave.
+                info = Module1.LAPACKE_dsyevr_work(Module1.LAPACK_ROW_MAJOR, (byte)'V', (byte)'A', (byte)'U', 3, pa, 3, 0,
+                    0, 1, 3, Precision, &m, pw, pz, 3, isuppz, m_work, -1, m_iwork, -1);
+
+                if (info == 0)
+                {
+                    UpdateWorkArrays((int)m_work[0], m_iwork[0]);
+
+                    info = Module1.LAPACKE_dsyevr_work(Module1.LAPACK_ROW_MAJOR, (byte)'V', (byte)'A', (byte)'U', 3, pa, 3,
+                        0, 0, 1, 3, Precision, &m, pw, pz, 3, isuppz, m_work, m_lwork, m_iwork, m_liwork);
+                }
+            }
+
+            return info;
+        }
+
+        /// <summary>
         /// Gives the work buffers a starting size of 5 elements each; does nothing once m_work
         /// exists.
         /// </summary>

@@ -130,6 +130,40 @@ namespace Daltevo
 
         }
 
+        /// <summary>
+        /// LAPACK's dsyevr on a copy of Matrix, so Matrix stays as it is: -1 computes all pairs,
+        /// k from 1 to n the k smallest. Returns LAPACK's info, 0 on success.
+        /// </summary>
+        unsafe private int ComputeEigenVectors(int _numberofvectors)
+        {
+            byte range = (byte)(_numberofvectors == -1 ? 'A' : 'I');
+            double[] a = (double[])Matrix?.Clone();
+            int m = 0;
+            int info;
+
+            InitWorkArrays();
+
+            fixed (double* pa = a, pw = EigenValues, pz = EigenVectors)
+            {
+                // Size query first, then the solve with work arrays of the sizes it gave.
+                info = Module1.LAPACKE_dsyevr_work(Module1.LAPACK_ROW_MAJOR, (byte)'V', range, (byte)'U', m_n, pa, m_n,
+                    0, 0, 1, _numberofvectors, Precision, &m, pw, pz, m_n, isuppz, m_work, -1, m_iwork, -1);
+
+                if (info == 0)
+                {
+                    UpdateWorkArrays((int)m_work[0], m_iwork[0]);
+
+                    info = Module1.LAPACKE_dsyevr_work(Module1.LAPACK_ROW_MAJOR, (byte)'V', range, (byte)'U', m_n, pa,
+                        m_n, 0, 0, 1, _numberofvectors, Precision, &m, pw, pz, m_n, isuppz, m_work, m_lwork, m_iwork,
+                        m_liwork);
+                }
+            }
+
+            m_enum = m;
+
+            return info;
+        }
+
         unsafe void InitWorkArrays()
 
         {

@@ -83,6 +83,22 @@ namespace Daltevo
     {
         Clear();
     }
+
+    /// <summary>
+    /// Frees the data buffer and the descriptor where set and resets the sizes, so a second call
+    /// does nothing.
+    /// </summary>
+    unsafe void Clear()
+    {
+        if (m_cdata != null)
+            Module1.delete(m_cdata);
+        if (m_desc != null)
+            Module1.delete(m_desc);
+
+        m_cdata = null;
+        m_desc = null;
+        m_bsize = 0;
+    }
     }
 
     public partial class FFT2D : IDisposable
@@ -159,6 +175,24 @@ namespace Daltevo
     void ReleaseResources()
     {
         Clear();
+    }
+
+    /// <summary>
+    /// Frees the data buffer and the descriptor where set and resets the sizes, so a second call
+    /// does nothing.
+    /// </summary>
+    unsafe void Clear()
+    {
+        if (m_cdata != null)
+            Module1.delete(m_cdata);
+        if (m_desc != null)
+            Module1.delete(m_desc);
+
+        m_cdata = null;
+        m_desc = null;
+        m_bsize = 0;
+        m_rx = 0;
+        m_ry = 0;
     }
     }
 
@@ -240,6 +274,25 @@ namespace Daltevo
     void ReleaseResources()
     {
         Clear();
+    }
+
+    /// <summary>
+    /// Frees the data buffer and the descriptor where set and resets the sizes, so a second call
+    /// does nothing.
+    /// </summary>
+    unsafe void Clear()
+    {
+        if (m_cdata != null)
+            Module1.delete(m_cdata);
+        if (m_desc != null)
+            Module1.delete(m_desc);
+
+        m_cdata = null;
+        m_desc = null;
+        m_bsize = 0;
+        m_rx = 0;
+        m_ry = 0;
+        m_rz = 0;
     }
     }
 

@@ -38,5 +38,17 @@ namespace Daltevo
         // Build the sparse matrix structure
         [DllImport("Talvinosolvers.dll")]
         static unsafe extern void C_build_while_mapping(C_sparse_matrixsym* pspm);
+
+        // Free the sparse matrix
+        [DllImport("Talvinosolvers.dll")]
+        static unsafe extern void sparse_M_Delete(C_sparse_matrixsym* pspm);
+
+        // Solve matrix * x = b by pardiso; returns its error and its memory in KB
+        [DllImport("Talvinosolvers.dll")]
+        static unsafe extern int C_pardiso_solve(C_sparse_matrixsym* pspm, double* b, double* x, int msglvl, int* memory);
+
+        // y = matrix * x
+        [DllImport("Talvinosolvers.dll")]
+        static unsafe extern void C_multiply(C_sparse_matrixsym* pspm, double* x, double* y);
     }
 }

@@ -38,6 +38,13 @@ namespace Daltevo
             OnNativeFree();
         }
 
+        /// <summary> Frees the native matrix; a second call does nothing. </summary>
+        private unsafe void OnNativeFree()
+        {
+            sparse_M_Delete(m_spmatrix);
+            m_spmatrix = null;
+        }
+
         /// <summary> Initialize </summary>
         /// <param name="_NumberOfXs"> Number of variables </param>
         public unsafe void Initialize(int _NumberOfXs)
@@ -65,19 +72,19 @@ namespace Daltevo
         /// <param name="_i"> variable    </param>
         /// <param name="_d"> Value       </param>
         /// <param name="_rowvalues"> LinkedList Value </param>
-        public unsafe void LockVariableValue(uint _i, double _d, ref LinkedList<S_entry> _rowvalues)
+        public unsafe void LockVariableValue(uint _i, double _d, ref LinkedList<Daltevo.S_entry> _rowvalues)
          {
             // Before Initialize there are no arrays, so locking a variable does nothing.
             if (Solution == null)
                 return;
 
             double dVal;
-            S_entry rowVal = new S_entry();
+            Daltevo.S_entry rowVal = new Daltevo.S_entry();
             rowVal.value = 0;
             rowVal.index = 0;
 
-            // Moves column _i times _d to the right-hand side: with entry 2 at row 3 and _d = 5,
-            // RightHandSide[3] drops by 10.
+            // Moves column _i times _d to the right-hand side and clears it from the matrix: with
+            // entry 2 at row 3 and _d = 5, RightHandSide[3] drops by 10 and entry (3, _i) becomes 0.
             for (uint jj = 0; jj < NumberOfXs; jj++)
             {
                 dVal = C_getvalue(m_spmatrix, rowVal.index, _i);
@@ -85,6 +92,7 @@ namespace Daltevo
                 if (dVal != 0)
                 {
                     RightHandSide[rowVal.index] = RightHandSide[rowVal.index] - dVal * _d;
+                    *get_ptr_to_val(m_spmatrix, rowVal.index, _i) = 0;
                     // S_entry is a struct, so each AddLast stores the current index and value, not
                     // a shared reference.
                     _rowvalues.AddLast(rowVal);
@@ -117,7 +125,12 @@ namespace Daltevo
 
             // Same as the overload above, but the removed column entries are not recorded.
             for (uint j = 0; j < NumberOfXs; j++)
+            {
                 RightHandSide[j] -= C_getvalue(m_spmatrix, j, _i) * _d;
+                double* dCol = get_ptr_to_val(m_spmatrix, j, _i);
+                if (dCol != null)
+                    *dCol = 0;
+            }
 
             var dPr = Get_Pointer_To_Value(m_spmatrix, _i, _i);
 
@@ -238,12 +251,96 @@ namespace Daltevo
             return CallPardisoSolver(false);
         }
 
+        /// <summary> Call Pardiso solver: solves matrix · Solution = RightHandSide. </summary>
+        /// <returns> pardiso's error, 0 when solved </returns>
+        /// <param name="_statistics"> true prints pardiso's statistics (msglvl 1) </param>
+        public unsafe int CallPardisoSolver(bool _statistics)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            int memory = 0;
+            int error;
+
+            fixed (double* pB = RightHandSide, pX = Solution)
+                error = C_pardiso_solve(m_spmatrix, pB, pX, _statistics ? 1 : 0, &memory);
+
+            RunTime = watch.Elapsed.TotalSeconds;
+            SolverMemoryUsage = memory;
+            if (error != 0)
+                Messages.Add("Pardiso solver failed with error " + error);
+
+            return error;
+        }
+
         /// <interface type="methodpublic" name="SolveByCG">Summary of SolveByCG method</interface>
         /// <summary> Solve by Conjugate Gradient. Parameters are constraint iterations. </summary>
         /// <param name="_iter"> nbr of constraint iterations </param>
         public void SolveByCG(int _iter)
         {
             SolveByCG(_iter, true);
+        }
+
+        /// <summary>
+        /// Solve by Conjugate Gradient from the current Solution, for at most _iter iterations or
+        /// until the residual is 1e-10 of the right-hand side.
+        /// </summary>
+        /// <param name="_iter"> nbr of constraint iterations </param>
+        /// <param name="_precondition"> true scales by the inverse diagonal (Jacobi) </param>
+        public unsafe void SolveByCG(int _iter, bool _precondition)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            int n = NumberOfXs;
+            double[] r = new double[n], z = new double[n], p = new double[n], q = new double[n], d = new double[n];
+
+            for (uint i = 0; i < n; i++)
+            {
+                double dDiag = C_getvalue(m_spmatrix, i, i);
+                d[i] = _precondition && dDiag != 0 ? 1 / dDiag : 1;
+            }
+
+            Multiply(Solution, r);
+            for (int i = 0; i < n; i++)
+            {
+                r[i] = RightHandSide[i] - r[i];
+                p[i] = z[i] = d[i] * r[i];
+            }
+
+            double bNorm = Math.Max(Math.Sqrt(Dot(RightHandSide, RightHandSide)), double.Epsilon);
+            double rz = Dot(r, z), residual = Math.Sqrt(Dot(r, r)) / bNorm;
+            int k = 0;
+            while (residual > 1e-10 && k < _iter)
+            {
+                Multiply(p, q);
+                double alpha = rz / Dot(p, q);
+                for (int i = 0; i < n; i++)
+                {
+                    Solution[i] += alpha * p[i];
+                    r[i] -= alpha * q[i];
+                    z[i] = d[i] * r[i];
+                }
+
+                k++;
+                residual = Math.Sqrt(Dot(r, r)) / bNorm;
+                GradientCallbackDelegate?.Invoke(this);
+
+                double rzNew = Dot(r, z);
+                for (int i = 0; i < n; i++)
+                    p[i] = z[i] + rzNew / rz * p[i];
+                rz = rzNew;
+            }
+
+            RunTime = watch.Elapsed.TotalSeconds;
+            Messages.Add((residual > 1e-10 ? "CG stopped at its limit of " + _iter + " iterations" : "CG converged in " + k + " iterations") + ", relative residual " + residual);
+        }
+
+        private unsafe void Multiply(double[] _x, double[] _y)
+        {
+            fixed (double* pX = _x, pY = _y)
+                C_multiply(m_spmatrix, pX, pY);
+        }
+
+        private static double Dot(double[] _a, double[] _b)
+        {
+            return _a.Zip(_b, (a, b) => a * b).Sum();
         }
 
         /// <summary> Dispose / Finalizer </summary>
