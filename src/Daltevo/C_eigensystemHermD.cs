@@ -280,8 +280,8 @@ namespace Daltevo
 
 
 
-            // All three pointers must be non-null for success; otherwise all are freed and sizes
-            // zeroed.
+            // All three pointers must be non-null for success; otherwise all are freed, nulled and
+            // sizes zeroed.
             if (m_work != null && m_rwork != null && m_iwork != null)
 
                 return true;
@@ -301,6 +301,12 @@ namespace Daltevo
                 Module1.delete(m_iwork);
 
 
+
+            m_work = null;
+
+            m_rwork = null;
+
+            m_iwork = null;
 
             m_lwork = 0;
 

@@ -230,6 +230,10 @@ namespace Daltevo
 
 
 
+            m_work = null;
+
+            m_iwork = null;
+
             m_lwork = 0;
 
             m_liwork = 0;

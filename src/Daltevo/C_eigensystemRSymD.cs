@@ -250,8 +250,8 @@ namespace Daltevo
 
 
 
-            // On a failed allocation both buffers are freed and sizes zeroed, leaving the object
-            // to reinitialise on the next call.
+            // On a failed allocation both buffers are freed, nulled and sizes zeroed, leaving the
+            // object to reinitialise on the next call.
             if (m_work != null && m_iwork != null)
 
                 return true;
@@ -267,6 +267,10 @@ namespace Daltevo
                 Module1.delete(m_iwork);
 
 
+
+            m_work = null;
+
+            m_iwork = null;
 
             m_lwork = 0;
 
