@@ -66,7 +66,7 @@ namespace Daltevo
 
             {
 
-                Module1.delete(isuppz);
+                NativeMethods.delete(isuppz);
 
                 isuppz = null;
 
@@ -113,7 +113,7 @@ namespace Daltevo
 
 
                 // 2*n ints, for example 6 ints when n = 3.
-                isuppz = (Int32*)Module1.@new(ByteCount(2 * dim, sizeof(Int32)));
+                isuppz = (Int32*)NativeMethods.@new(ByteCount(2 * dim, sizeof(Int32)));
 
             }
         }
@@ -140,7 +140,7 @@ namespace Daltevo
             fixed (double* pa = a, pw = EigenValues, pz = EigenVectors)
             {
                 // Size query first, then the solve with work arrays of the sizes it gave.
-                info = Module1.LAPACKE_zheevr_work(Module1.LAPACK_ROW_MAJOR, (byte)'V', range, (byte)'U', m_n,
+                info = NativeMethods.LAPACKE_zheevr_work(NativeMethods.LAPACK_ROW_MAJOR, (byte)'V', range, (byte)'U', m_n,
                     (_MKL_Complex16*)pa, m_n, 0, 0, 1, _numberofvectors, Precision, &m, pw, (_MKL_Complex16*)pz, m_n,
                     isuppz, m_work, -1, m_rwork, -1, m_iwork, -1);
 
@@ -148,7 +148,7 @@ namespace Daltevo
                 {
                     UpdateWorkArrays((int)m_work[0].real, (int)m_rwork[0], m_iwork[0]);
 
-                    info = Module1.LAPACKE_zheevr_work(Module1.LAPACK_ROW_MAJOR, (byte)'V', range, (byte)'U', m_n,
+                    info = NativeMethods.LAPACKE_zheevr_work(NativeMethods.LAPACK_ROW_MAJOR, (byte)'V', range, (byte)'U', m_n,
                         (_MKL_Complex16*)pa, m_n, 0, 0, 1, _numberofvectors, Precision, &m, pw, (_MKL_Complex16*)pz,
                         m_n, isuppz, m_work, m_lwork, m_rwork, m_lrwork, m_iwork, m_liwork);
                 }
@@ -177,11 +177,11 @@ namespace Daltevo
                 m_liwork = 5;
 
                 // ByteCount with the complex element size; each element is two doubles.
-                m_work = (_MKL_Complex16*)Module1.@new(ByteCount(m_lwork, (ulong)sizeof(_MKL_Complex16)));
+                m_work = (_MKL_Complex16*)NativeMethods.@new(ByteCount(m_lwork, (ulong)sizeof(_MKL_Complex16)));
 
-                m_rwork = (double*)Module1.@new(ByteCount(m_lrwork, sizeof(double)));
+                m_rwork = (double*)NativeMethods.@new(ByteCount(m_lrwork, sizeof(double)));
 
-                m_iwork = (Int32*)Module1.@new(ByteCount(m_liwork, sizeof(Int32)));
+                m_iwork = (Int32*)NativeMethods.@new(ByteCount(m_liwork, sizeof(Int32)));
 
             }
 
@@ -192,15 +192,15 @@ namespace Daltevo
 
             if (m_work != null)
 
-                Module1.delete(m_work);
+                NativeMethods.delete(m_work);
 
             if (m_rwork != null)
 
-                Module1.delete(m_rwork);
+                NativeMethods.delete(m_rwork);
 
             if (m_iwork != null)
 
-                Module1.delete(m_iwork);
+                NativeMethods.delete(m_iwork);
 
 
 
@@ -240,9 +240,9 @@ namespace Daltevo
 
 
 
-                Module1.delete(m_work);
+                NativeMethods.delete(m_work);
 
-                m_work = (_MKL_Complex16*)Module1.@new(ByteCount(m_lwork, (ulong)sizeof(_MKL_Complex16)));
+                m_work = (_MKL_Complex16*)NativeMethods.@new(ByteCount(m_lwork, (ulong)sizeof(_MKL_Complex16)));
 
             }
 
@@ -256,9 +256,9 @@ namespace Daltevo
 
 
 
-                Module1.delete(m_rwork);
+                NativeMethods.delete(m_rwork);
 
-                m_rwork = (double*)Module1.@new(ByteCount(m_lrwork, sizeof(double)));
+                m_rwork = (double*)NativeMethods.@new(ByteCount(m_lrwork, sizeof(double)));
 
             }
 
@@ -272,9 +272,9 @@ namespace Daltevo
 
 
 
-                Module1.delete(m_iwork);
+                NativeMethods.delete(m_iwork);
 
-                m_iwork = (Int32*)Module1.@new(ByteCount(m_liwork, sizeof(Int32)));
+                m_iwork = (Int32*)NativeMethods.@new(ByteCount(m_liwork, sizeof(Int32)));
 
             }
 
@@ -290,15 +290,15 @@ namespace Daltevo
 
             if (m_work != null)
 
-                Module1.delete(m_work);
+                NativeMethods.delete(m_work);
 
             if (m_rwork != null)
 
-                Module1.delete(m_rwork);
+                NativeMethods.delete(m_rwork);
 
             if (m_iwork != null)
 
-                Module1.delete(m_iwork);
+                NativeMethods.delete(m_iwork);
 
 
 

@@ -77,7 +77,7 @@ namespace Daltevo
 
             {
 
-                Module1.delete(isuppz);
+                NativeMethods.delete(isuppz);
 
                 isuppz = null;
 
@@ -104,14 +104,14 @@ namespace Daltevo
             fixed (double* pa = a, pw = EigenValues, pz = EigenVectors)
             {
                 // Size query first, then the solve with work arrays of the sizes it gave.
-                info = Module1.LAPACKE_dsyevr_work(Module1.LAPACK_ROW_MAJOR, (byte)'V', (byte)'A', (byte)'U', 3, pa, 3, 0,
+                info = NativeMethods.LAPACKE_dsyevr_work(NativeMethods.LAPACK_ROW_MAJOR, (byte)'V', (byte)'A', (byte)'U', 3, pa, 3, 0,
                     0, 1, 3, Precision, &m, pw, pz, 3, isuppz, m_work, -1, m_iwork, -1);
 
                 if (info == 0)
                 {
                     UpdateWorkArrays((int)m_work[0], m_iwork[0]);
 
-                    info = Module1.LAPACKE_dsyevr_work(Module1.LAPACK_ROW_MAJOR, (byte)'V', (byte)'A', (byte)'U', 3, pa, 3,
+                    info = NativeMethods.LAPACKE_dsyevr_work(NativeMethods.LAPACK_ROW_MAJOR, (byte)'V', (byte)'A', (byte)'U', 3, pa, 3,
                         0, 0, 1, 3, Precision, &m, pw, pz, 3, isuppz, m_work, m_lwork, m_iwork, m_liwork);
                 }
             }
@@ -135,9 +135,9 @@ namespace Daltevo
 
                 m_liwork = 5;
 
-                m_work = (double*)Module1.@new(ByteCount(m_lwork, sizeof(double)));
+                m_work = (double*)NativeMethods.@new(ByteCount(m_lwork, sizeof(double)));
 
-                m_iwork = (Int32*)Module1.@new(ByteCount(m_liwork, sizeof(Int32)));
+                m_iwork = (Int32*)NativeMethods.@new(ByteCount(m_liwork, sizeof(Int32)));
 
             }
 
@@ -148,11 +148,11 @@ namespace Daltevo
 
             if (m_work != null)
 
-                Module1.delete(m_work);
+                NativeMethods.delete(m_work);
 
             if (m_iwork != null)
 
-                Module1.delete(m_iwork);
+                NativeMethods.delete(m_iwork);
 
 
 
@@ -190,9 +190,9 @@ namespace Daltevo
 
 
 
-                Module1.delete(m_work);
+                NativeMethods.delete(m_work);
 
-                m_work = (double*)Module1.@new(ByteCount(m_lwork, sizeof(double)));
+                m_work = (double*)NativeMethods.@new(ByteCount(m_lwork, sizeof(double)));
 
             }
 
@@ -206,9 +206,9 @@ namespace Daltevo
 
 
 
-                Module1.delete(m_iwork);
+                NativeMethods.delete(m_iwork);
 
-                m_iwork = (Int32*)Module1.@new(ByteCount(m_liwork, sizeof(Int32)));
+                m_iwork = (Int32*)NativeMethods.@new(ByteCount(m_liwork, sizeof(Int32)));
 
             }
 
@@ -222,11 +222,11 @@ namespace Daltevo
 
             if (m_work != null)
 
-                Module1.delete(m_work);
+                NativeMethods.delete(m_work);
 
             if (m_iwork != null)
 
-                Module1.delete(m_iwork);
+                NativeMethods.delete(m_iwork);
 
 
 
@@ -271,7 +271,7 @@ namespace Daltevo
 
 
 
-            isuppz = (Int32*)Module1.@new((ulong)(sizeof(Int32) * 2 * 3));
+            isuppz = (Int32*)NativeMethods.@new((ulong)(sizeof(Int32) * 2 * 3));
 
 
 

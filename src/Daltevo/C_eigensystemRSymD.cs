@@ -69,7 +69,7 @@ namespace Daltevo
 
             {
 
-                Module1.delete(isuppz);
+                NativeMethods.delete(isuppz);
 
                 isuppz = null;
 
@@ -116,7 +116,7 @@ namespace Daltevo
 
 
                 // isuppz holds 2 ints per dimension, for example 8 ints for n = 4.
-                isuppz = (Int32*)Module1.@new(ByteCount(2 * dim, sizeof(Int32)));
+                isuppz = (Int32*)NativeMethods.@new(ByteCount(2 * dim, sizeof(Int32)));
 
             }
 
@@ -146,14 +146,14 @@ namespace Daltevo
             fixed (double* pa = a, pw = EigenValues, pz = EigenVectors)
             {
                 // Size query first, then the solve with work arrays of the sizes it gave.
-                info = Module1.LAPACKE_dsyevr_work(Module1.LAPACK_ROW_MAJOR, (byte)'V', range, (byte)'U', m_n, pa, m_n,
+                info = NativeMethods.LAPACKE_dsyevr_work(NativeMethods.LAPACK_ROW_MAJOR, (byte)'V', range, (byte)'U', m_n, pa, m_n,
                     0, 0, 1, _numberofvectors, Precision, &m, pw, pz, m_n, isuppz, m_work, -1, m_iwork, -1);
 
                 if (info == 0)
                 {
                     UpdateWorkArrays((int)m_work[0], m_iwork[0]);
 
-                    info = Module1.LAPACKE_dsyevr_work(Module1.LAPACK_ROW_MAJOR, (byte)'V', range, (byte)'U', m_n, pa,
+                    info = NativeMethods.LAPACKE_dsyevr_work(NativeMethods.LAPACK_ROW_MAJOR, (byte)'V', range, (byte)'U', m_n, pa,
                         m_n, 0, 0, 1, _numberofvectors, Precision, &m, pw, pz, m_n, isuppz, m_work, m_lwork, m_iwork,
                         m_liwork);
                 }
@@ -176,9 +176,9 @@ namespace Daltevo
 
                 m_liwork = 5;
 
-                m_work = (double*)Module1.@new(ByteCount(m_lwork, sizeof(double)));
+                m_work = (double*)NativeMethods.@new(ByteCount(m_lwork, sizeof(double)));
 
-                m_iwork = (Int32*)Module1.@new(ByteCount(m_liwork, sizeof(Int32)));
+                m_iwork = (Int32*)NativeMethods.@new(ByteCount(m_liwork, sizeof(Int32)));
 
             }
 
@@ -189,11 +189,11 @@ namespace Daltevo
 
             if (m_work != null)
 
-                Module1.delete(m_work);
+                NativeMethods.delete(m_work);
 
             if (m_iwork != null)
 
-                Module1.delete(m_iwork);
+                NativeMethods.delete(m_iwork);
 
 
 
@@ -226,9 +226,9 @@ namespace Daltevo
 
 
 
-                Module1.delete(m_work);
+                NativeMethods.delete(m_work);
 
-                m_work = (double*)Module1.@new(ByteCount(m_lwork, sizeof(double)));
+                m_work = (double*)NativeMethods.@new(ByteCount(m_lwork, sizeof(double)));
 
             }
 
@@ -242,9 +242,9 @@ namespace Daltevo
 
 
 
-                Module1.delete(m_iwork);
+                NativeMethods.delete(m_iwork);
 
-                m_iwork = (Int32*)Module1.@new(ByteCount(m_liwork, sizeof(Int32)));
+                m_iwork = (Int32*)NativeMethods.@new(ByteCount(m_liwork, sizeof(Int32)));
 
             }
 
@@ -260,11 +260,11 @@ namespace Daltevo
 
             if (m_work != null)
 
-                Module1.delete(m_work);
+                NativeMethods.delete(m_work);
 
             if (m_iwork != null)
 
-                Module1.delete(m_iwork);
+                NativeMethods.delete(m_iwork);
 
 
 

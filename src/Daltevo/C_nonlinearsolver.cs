@@ -82,25 +82,25 @@ namespace Daltevo
 
             if (m_x != null)
 
-                Module1.delete(m_x);
+                NativeMethods.delete(m_x);
 
             if (m_f != null)
 
-                Module1.delete(m_f);
+                NativeMethods.delete(m_f);
 
             if (m_j != null)
 
-                Module1.delete(m_j);
+                NativeMethods.delete(m_j);
 
 
 
             if (m_consLow != null)
 
-                Module1.delete(m_consLow);
+                NativeMethods.delete(m_consLow);
 
             if (m_consUpper != null)
 
-                Module1.delete(m_consUpper);
+                NativeMethods.delete(m_consUpper);
 
 
 

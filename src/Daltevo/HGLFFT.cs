@@ -91,9 +91,9 @@ namespace Daltevo
     unsafe void Clear()
     {
         if (m_cdata != null)
-            Module1.delete(m_cdata);
+            NativeMethods.delete(m_cdata);
         if (m_desc != null)
-            Module1.delete(m_desc);
+            NativeMethods.delete(m_desc);
 
         m_cdata = null;
         m_desc = null;
@@ -184,9 +184,9 @@ namespace Daltevo
     unsafe void Clear()
     {
         if (m_cdata != null)
-            Module1.delete(m_cdata);
+            NativeMethods.delete(m_cdata);
         if (m_desc != null)
-            Module1.delete(m_desc);
+            NativeMethods.delete(m_desc);
 
         m_cdata = null;
         m_desc = null;
@@ -283,9 +283,9 @@ namespace Daltevo
     unsafe void Clear()
     {
         if (m_cdata != null)
-            Module1.delete(m_cdata);
+            NativeMethods.delete(m_cdata);
         if (m_desc != null)
-            Module1.delete(m_desc);
+            NativeMethods.delete(m_desc);
 
         m_cdata = null;
         m_desc = null;

@@ -32,7 +32,7 @@ namespace Daltevo
 
                 LeastSquares* current;
 
-                // Copies the pointer first, releases the fit's contents with om, then deletes it
+                // Copies the pointer first, releases the fit's contents, then deletes it
                 // and nulls the field so a second Dispose does nothing.
                 current = lsqr;
 
@@ -41,8 +41,8 @@ namespace Daltevo
                 {
 
                     fit = current;
-                    Module1.om(fit);
-                    Module1.delete(fit);
+                    NativeMethods.ReleaseLeastSquares(fit);
+                    NativeMethods.delete(fit);
                 }
 
                 lsqr = null;
@@ -79,8 +79,8 @@ namespace Daltevo
         if (current != null)
         {
             fit = current;
-            Module1.om(fit);
-            Module1.delete(fit);
+            NativeMethods.ReleaseLeastSquares(fit);
+            NativeMethods.delete(fit);
         }
 
         lsqr = null;

@@ -9,7 +9,7 @@ namespace Daltevo
     /// The module's native functions: native memory, the release of a LeastSquares block, and the
     /// LAPACKE functions the eigen systems call.
     /// </summary>
-    internal static unsafe class Module1
+    internal static unsafe class NativeMethods
     {
         public const int LAPACK_ROW_MAJOR = 101;
 
@@ -28,7 +28,7 @@ namespace Daltevo
         /// Releases what a LeastSquares block holds; nothing in the library fills one, so a block
         /// holds nothing of its own here and delete frees it whole.
         /// </summary>
-        public static void om(LeastSquares* _fit)
+        public static void ReleaseLeastSquares(LeastSquares* _fit)
         {
         }
 
