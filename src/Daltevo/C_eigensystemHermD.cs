@@ -98,22 +98,18 @@ namespace Daltevo
 
                 // Each of the n*n entries takes one row: column 0 is the real part and column 1
                 // the imaginary part.
-                Matrix = new double[((m_n * m_n)), 2];
+                Matrix = new double[m_n * m_n, 2];
 
 
 
-                Int32 dim = m_n;
+                EigenVectors = new double[m_n * m_n, 2];
 
-
-
-                EigenVectors = new double[((dim * dim)), 2];
-
-                EigenValues = new double[(dim)];
+                EigenValues = new double[m_n];
 
 
 
                 // 2*n ints, for example 6 ints when n = 3.
-                isuppz = (Int32*)NativeMethods.@new(ByteCount(2 * dim, sizeof(Int32)));
+                isuppz = (Int32*)NativeMethods.@new(ByteCount(2 * m_n, sizeof(Int32)));
 
             }
         }

@@ -271,7 +271,7 @@ namespace Daltevo
 
 
 
-            isuppz = (Int32*)NativeMethods.@new((ulong)(sizeof(Int32) * 2 * 3));
+            isuppz = (Int32*)NativeMethods.@new(sizeof(Int32) * 2 * 3);
 
 
 

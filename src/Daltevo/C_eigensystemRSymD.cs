@@ -102,21 +102,17 @@ namespace Daltevo
 
 
 
-                Int32 dim = m_n;
-
-
-
                 // Square matrix stored flat, n*n elements; n = 4 gives 16.
-                Matrix = new double[(dim * dim)];
+                Matrix = new double[m_n * m_n];
 
-                EigenVectors = new double[(dim * dim)];
+                EigenVectors = new double[m_n * m_n];
 
-                EigenValues = new double[(dim)];
+                EigenValues = new double[m_n];
 
 
 
                 // isuppz holds 2 ints per dimension, for example 8 ints for n = 4.
-                isuppz = (Int32*)NativeMethods.@new(ByteCount(2 * dim, sizeof(Int32)));
+                isuppz = (Int32*)NativeMethods.@new(ByteCount(2 * m_n, sizeof(Int32)));
 
             }
 
@@ -458,9 +454,7 @@ namespace Daltevo
                 do
                 {
 
-                    ref double element = ref Matrix[i];
-
-                    element = _matrix[i];
+                    Matrix[i] = _matrix[i];
                     i = i + 1;
 
                 } while (i < _matrix.Count);

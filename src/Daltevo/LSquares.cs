@@ -28,21 +28,14 @@ namespace Daltevo
 
             {
 
-                LeastSquares* fit;
-
-                LeastSquares* current;
-
-                // Copies the pointer first, releases the fit's contents, then deletes it
-                // and nulls the field so a second Dispose does nothing.
-                current = lsqr;
-
-                if (current != null)
+                // Releases the fit's contents, then deletes it and nulls the field so a second
+                // Dispose does nothing.
+                if (lsqr != null)
 
                 {
 
-                    fit = current;
-                    NativeMethods.ReleaseLeastSquares(fit);
-                    NativeMethods.delete(fit);
+                    NativeMethods.ReleaseLeastSquares(lsqr);
+                    NativeMethods.delete(lsqr);
                 }
 
                 lsqr = null;
@@ -72,15 +65,10 @@ namespace Daltevo
     /// </summary>
     unsafe void ReleaseResources()
     {
-        LeastSquares* fit;
-        LeastSquares* current;
-
-        current = lsqr;
-        if (current != null)
+        if (lsqr != null)
         {
-            fit = current;
-            NativeMethods.ReleaseLeastSquares(fit);
-            NativeMethods.delete(fit);
+            NativeMethods.ReleaseLeastSquares(lsqr);
+            NativeMethods.delete(lsqr);
         }
 
         lsqr = null;

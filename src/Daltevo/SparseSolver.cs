@@ -151,16 +151,14 @@ namespace Daltevo
             if (Solution == null)
                 return;
 
-            C_sparse_matrixsym* pSPM = m_spmatrix;
-
             // A zero magnitude leaves the diagonal untouched and only reads it.
             if (_mag == 0)
-                C_getvalue(pSPM, _i, _i);
+                C_getvalue(m_spmatrix, _i, _i);
             else
             {
                 // Scales the diagonal instead of clearing the column: with _mag = 1e6 and _d = 2
                 // the row reads 1e6 x = 2e6, so x = 2.
-                var dPr = Get_Pointer_To_Value(pSPM, _i, _i);
+                var dPr = Get_Pointer_To_Value(m_spmatrix, _i, _i);
                 if (dPr != null)
                     *dPr = _mag;
             }
@@ -188,13 +186,12 @@ namespace Daltevo
         /// <param name="_d"> Value   </param>
         public unsafe void SetValue(uint _i, uint _j, double _d)
         {
-            C_sparse_matrixsym* pSPM = m_spmatrix;
             // A zero value only reads the entry, so writing 0 neither stores nor clears anything.
             if (_d == 0)
-                C_getvalue(pSPM, _i, _j);
+                C_getvalue(m_spmatrix, _i, _j);
             else
             {
-                var dPtr = Get_Pointer_To_Value(pSPM, _i, _j);
+                var dPtr = Get_Pointer_To_Value(m_spmatrix, _i, _j);
                 if (dPtr != null)
                     *dPtr = _d;
             }
@@ -207,11 +204,10 @@ namespace Daltevo
         /// <param name="_d"> Value   </param>
         public unsafe void AddValue(uint _i, uint _j, double _d)
         {
-            C_sparse_matrixsym* pSPM = m_spmatrix;
             // Adding 0 is skipped, so no entry is touched for zero contributions.
             if (_d != 0)
             {
-                var dPtr = Get_Pointer_To_Value(pSPM, _i, _j);
+                var dPtr = Get_Pointer_To_Value(m_spmatrix, _i, _j);
                 if (dPtr != null)
                     *dPtr += _d;
             }
@@ -224,15 +220,13 @@ namespace Daltevo
         /// <param name="_d"> Value   </param>
         public unsafe void MultiplyValue(uint _i, uint _j, double _d)
         {
-            C_sparse_matrixsym* pSPM = m_spmatrix;
-
             // Multiplying by 0 only reads the entry and does not scale the stored value.
             if (_d == 0)
-                C_getvalue(pSPM, _i, _j);
+                C_getvalue(m_spmatrix, _i, _j);
             else
             {
                 // Only entries that already exist are scaled; a missing entry stays missing.
-                var dPtr = get_ptr_to_val(pSPM, _i, _j);
+                var dPtr = get_ptr_to_val(m_spmatrix, _i, _j);
                 if (dPtr != null)
                     *dPtr *= _d;
             }
