@@ -20,7 +20,7 @@ namespace Daltevo
         /// </summary>
         private int m_n;
 
-        private int m_enum;
+        private int m_numberofvectors;
 
 
 
@@ -48,7 +48,7 @@ namespace Daltevo
 
 
 
-            m_enum = 0;
+            m_numberofvectors = 0;
 
 
 
@@ -150,7 +150,7 @@ namespace Daltevo
                 }
             }
 
-            m_enum = m;
+            m_numberofvectors = m;
 
             return info;
         }
@@ -341,7 +341,7 @@ namespace Daltevo
 
             m_n = 0;
 
-            m_enum = 0;
+            m_numberofvectors = 0;
 
 
 
@@ -370,7 +370,7 @@ namespace Daltevo
             get
             {
 
-                return m_enum;
+                return m_numberofvectors;
 
             }
 

@@ -22,7 +22,7 @@ namespace Daltevo
         /// <summary>
         /// Count reported by NumberOfVectorsCalculated; reset to 0 whenever buffers are cleared.
         /// </summary>
-        private int m_enum;
+        private int m_numberofvectors;
 
         unsafe private Int32* isuppz;
 
@@ -51,7 +51,7 @@ namespace Daltevo
 
 
 
-            m_enum = 0;
+            m_numberofvectors = 0;
 
 
 
@@ -155,7 +155,7 @@ namespace Daltevo
                 }
             }
 
-            m_enum = m;
+            m_numberofvectors = m;
 
             return info;
         }
@@ -295,7 +295,7 @@ namespace Daltevo
 
             m_n = 0;
 
-            m_enum = 0;
+            m_numberofvectors = 0;
 
 
 
@@ -323,7 +323,7 @@ namespace Daltevo
             get
             {
 
-                return m_enum;
+                return m_numberofvectors;
 
             }
 
