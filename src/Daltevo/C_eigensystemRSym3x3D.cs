@@ -286,11 +286,11 @@ namespace Daltevo
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 
         {
 
-            if (b)
+            if (disposing)
 
             {
 

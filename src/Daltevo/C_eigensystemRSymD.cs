@@ -366,11 +366,11 @@ namespace Daltevo
 
         [HandleProcessCorruptedStateExceptions]
 
-        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 
         {
 
-            if (b)
+            if (disposing)
 
             {
 

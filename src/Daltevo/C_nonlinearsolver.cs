@@ -189,11 +189,11 @@ namespace Daltevo
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] Boolean b)
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] Boolean disposing)
 
         {
 
-            if (b)
+            if (disposing)
 
             {
 

@@ -53,11 +53,11 @@ namespace Daltevo
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 
         {
 
-            if (b)
+            if (disposing)
 
             {
 
@@ -146,11 +146,11 @@ namespace Daltevo
 
         [HandleProcessCorruptedStateExceptions]
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 
         {
 
-            if (b)
+            if (disposing)
 
             {
 
@@ -245,11 +245,11 @@ namespace Daltevo
 
         [HandleProcessCorruptedStateExceptions]
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 
         {
 
-            if (b)
+            if (disposing)
 
             {
 
