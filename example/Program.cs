@@ -1,4 +1,4 @@
-// Runs each job of the library once on small input and prints what came back.
+// Runs each part of the library once on small input and prints what came back.
 using System;
 using System.Collections.Generic;
 using Daltevo;
